@@ -94,8 +94,8 @@ public static class Scenes
         // platform that bobs.
         Transform stage = Make("Stage").transform;
         Box(Make("Floor", stage, 0, -0.5f, "Stage"), 30, 1);
-        Box(Make("LeftWall", stage, -15.5f, 5, "Stage"), 1, 12);
-        Box(Make("RightWall", stage, 15.5f, 5, "Stage"), 1, 12);
+        Box(Make("LeftWall", stage, -15.5f, 15, "Stage"), 1, 32);
+        Box(Make("RightWall", stage, 15.5f, 15, "Stage"), 1, 32);
         Box(Make("LeftPlatform", stage, -8, 3, "Stage"), 5, 0.5f);
         Box(Make("RightPlatform", stage, 8, 3, "Stage"), 5, 0.5f);
         Box(Make("Ledge", stage, -12.5f, 1.75f, "Stage"), 4, 0.5f);

@@ -58,7 +58,8 @@ public class TitleTextFlipper : MonoBehaviour
         {
             rectTransform.Rotate(new Vector3(-adjustedRotateSpeed, 0, 0));
 
-            if (rectTransform.rotation.eulerAngles.x <= .1f)
+            // A turn past 0 wraps the angle to just under 360.
+            if (rectTransform.rotation.eulerAngles.x <= .1f || rectTransform.rotation.eulerAngles.x > 90)
             {
                 isPauseTimer = true;
             }

@@ -189,6 +189,12 @@ namespace UnityEngine
                 b.transform.position += new Vector3(0, Math.Sign(d.y) * py);
                 if (b.velocity.y * d.y < 0)
                     b.velocity.y = 0;
+                // A body resting on a box stops turning and slows by Unity's default friction, 0.4.
+                if (d.y > 0)
+                {
+                    b.angularVelocity = 0;
+                    b.velocity.x = Math.Sign(b.velocity.x) * Math.Max(0, Math.Abs(b.velocity.x) - 0.4f * 9.81f * Time.deltaTime);
+                }
             }
         }
 
@@ -204,7 +210,7 @@ namespace UnityEngine
                         now.Add((a, b));
                 }
             foreach ((Collider2D a, Collider2D b) in now)
-                if (!contacts.Contains((a, b)))
+                if (!contacts.Contains((a, b)) && a.enabled && b.enabled)
                     Message(a, b, "Enter");
             foreach ((Collider2D a, Collider2D b) in contacts)
                 if (!now.Contains((a, b)))
