@@ -66,9 +66,10 @@ public static class Scenes
         starter.firstToWinText = Label("FirstToWinText", canvas, "First to 3 wins: ");
         starter.LivesText = Label("LivesText", canvas, "2 Starting Lives: ");
 
-        GameObject title = Make("Title", canvas);
+        GameObject title = new GameObject("Title", typeof(RectTransform));
+        title.transform.SetParent(canvas);
         TitleTextFlipper flipper = title.AddComponent<TitleTextFlipper>();
-        flipper.rectTransform = title.AddComponent<RectTransform>();
+        flipper.rectTransform = (RectTransform)title.transform;
         flipper.text = title.AddComponent<Text>();
         flipper.text.text = "TIME DUEL";
         flipper.text.color = Color.black;

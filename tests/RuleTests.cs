@@ -80,7 +80,7 @@ public class RuleTests : Game
             ShootP2();
         GameObject pickup = Object.Instantiate(GameManager.manager.healthPickup, P(1).transform);
         Play("wait 1.2");
-        P(1).Bleed(Vector2.right);
+        P(1).Bleed(Vector2.up);
         Play("wait 0.1");
         Assert.True(pickup);
         Assert.Equal(0, P(1).currentHealth);
