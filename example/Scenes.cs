@@ -91,12 +91,13 @@ public static class Scenes
             playerClocks[i] = clock;
         }
 
-        // The stage: a floor, side walls, two platforms, a low ledge to crouch under, and a
-        // platform that bobs.
+        // The stage: a floor, side walls and a ceiling that keep blasts in, two platforms, a low
+        // ledge to crouch under, and a platform that bobs.
         Transform stage = Make("Stage").transform;
         Box(Make("Floor", stage, 0, -0.5f, "Stage"), 30, 1);
-        Box(Make("LeftWall", stage, -15.5f, 15, "Stage"), 1, 32);
-        Box(Make("RightWall", stage, 15.5f, 15, "Stage"), 1, 32);
+        Box(Make("LeftWall", stage, -15.5f, 7.5f, "Stage"), 1, 17);
+        Box(Make("RightWall", stage, 15.5f, 7.5f, "Stage"), 1, 17);
+        Box(Make("Ceiling", stage, 0, 15.5f, "Stage"), 32, 1);
         Box(Make("LeftPlatform", stage, -8, 3, "Stage"), 5, 0.5f);
         Box(Make("RightPlatform", stage, 8, 3, "Stage"), 5, 0.5f);
         Box(Make("Ledge", stage, -12.5f, 1.75f, "Stage"), 4, 0.5f);
