@@ -139,11 +139,15 @@ public class JobTests : Game
     public void PickupAppearsFadesInAndGivesItsResource()
     {
         Arena();
-        Play("wait 6");
+        while (!Object.FindObjectOfType<PickupController>())
+            Play("wait 0.02");
         PickupController pickup = Object.FindObjectOfType<PickupController>();
         Assert.Equal(3, GameManager.manager.vacantPickupPositions.Count);
-        Play("wait 1");
-        Assert.Equal(1, pickup.GetComponent<SpriteRenderer>().color.a, 1);
+        float y = pickup.transform.position.y;
+        Play("wait 1.1");
+        Assert.True(pickup.GetComponent<Collider2D>().enabled);
+        Assert.InRange(pickup.GetComponent<SpriteRenderer>().color.a, 0.01f, 0.9f);
+        Assert.NotEqual(y, pickup.transform.position.y);
         bool health = pickup.resourceType == PickupController.ResourceType.HEALTH;
         P(0).transform.position = pickup.transform.position;
         Play("wait 0.1");
