@@ -62,7 +62,7 @@ public static class Program
                 default: throw new FormatException();
             }
         }
-        catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is NullReferenceException)
+        catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException)
         {
             output.WriteLine("can't read: " + line);
         }

@@ -102,7 +102,7 @@ public class Timeline : MonoBehaviour
         float scale = timeScale, dt = Time.deltaTime * scale;
         if (dt > 0)
         {
-            rigidbody2D?.Resume(scale, history.empty ? Vector2.zero : history.At(time).velocity);
+            rigidbody2D?.Resume(scale, history.empty ? default : history.At(time));
             time += dt;
             foreach (Occurrence o in occurrences.ToArray())
                 if (!o.done && o.time <= time)
@@ -235,12 +235,13 @@ public class RigidbodyTimeline2D
             body.AddTorque(torque * scale);
     }
 
-    internal void Resume(float newScale, Vector2 recordedVelocity)
+    internal void Resume(float newScale, Snapshot recorded)
     {
         if (scale <= 0)
         {
             body.isKinematic = false;
-            body.velocity = recordedVelocity * newScale;
+            body.velocity = recorded.velocity * newScale;
+            body.angularVelocity = recorded.angularVelocity * newScale;
         }
         else
         {
