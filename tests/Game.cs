@@ -41,4 +41,11 @@ public abstract class Game
     {
         Play("mouse " + P(1).transform.position.x + " 1", "tap Mouse0", "wait 0.3");
     }
+
+    // Five hits take all of player 2's health; while player 2 rewinds, no hit knocks them back.
+    protected static void ShootP2FiveTimes()
+    {
+        for (int i = 0; i < 5; i++)
+            ShootP2();
+    }
 }

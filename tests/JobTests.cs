@@ -214,8 +214,7 @@ public class JobTests : Game
     {
         Arena();
         Play("wait 2", "axis LTAxis 1", "wait 0.1");
-        for (int i = 0; i < 5; i++)
-            Play("mouse 4 1", "tap Mouse0", "wait 0.25");
+        ShootP2FiveTimes();
         Assert.Equal(5, Count("Blood(Clone)"));
         Assert.True(P(1).isDead);
         Assert.Equal(1, P(1).currentLives);
@@ -229,8 +228,7 @@ public class JobTests : Game
     public void RoundEndsAndBothReadyStartsTheNext()
     {
         Arena("lives 1");
-        for (int i = 0; i < 5; i++)
-            ShootP2();
+        ShootP2FiveTimes();
         Assert.True(GameManager.manager.isRoundOver);
         Assert.Equal("1   -   0", Label("Score").text);
         Play("wait 2", "tap Return", "wait 0.1");
@@ -246,8 +244,7 @@ public class JobTests : Game
     public void MatchEndsWithTheWinnerAndReturnsToAFreshMenu()
     {
         Arena("name1 Ann", "wins 1", "lives 1");
-        for (int i = 0; i < 5; i++)
-            ShootP2();
+        ShootP2FiveTimes();
         Assert.Equal("Ann wins.", Label("Score").text);
         Play("tap Return", "tap JoystickButton7", "wait 0.1");
         Assert.NotNull(GameObject.Find("Title"));

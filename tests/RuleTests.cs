@@ -76,8 +76,7 @@ public class RuleTests : Game
     public void ADeadPlayerTakesNoPickupAndBleedsNoMore()
     {
         Arena("lives 1");
-        for (int i = 0; i < 5; i++)
-            ShootP2();
+        ShootP2FiveTimes();
         GameObject pickup = Object.Instantiate(GameManager.manager.healthPickup, P(1).transform);
         Play("wait 1.2");
         P(1).Bleed(Vector2.up);
@@ -117,8 +116,7 @@ public class RuleTests : Game
     public void ARewindDuringTheOthersDeathRewindIsIgnored()
     {
         Arena();
-        for (int i = 0; i < 5; i++)
-            ShootP2();
+        ShootP2FiveTimes();
         Play("wait 2.5", "tap Q", "wait 0.5");
         Assert.True(TimeObjectManager.instance.isInDeathRewind);
         Assert.Equal(1, ClockOf(0).localTimeScale);
@@ -129,8 +127,7 @@ public class RuleTests : Game
     {
         Arena("lives 1");
         Play("wait 2", "axis LTAxis 1", "wait 0.1");
-        for (int i = 0; i < 5; i++)
-            Play("mouse 4 1", "tap Mouse0", "wait 0.25");
+        ShootP2FiveTimes();
         Assert.True(GameManager.manager.isRoundOver);
         Assert.Equal(1, ClockOf(1).localTimeScale);
         Assert.Equal(new[] { 1, 0 }, GameStarter.manager.winCounts);
