@@ -142,7 +142,7 @@ public static class Physics2D
                         if (!other.isTrigger && other.body != b && !own.ignored.Contains(other) && own.Overlaps(other, 0))
                             PushOut(b, own, other);
             }
-            SendContacts(Active());
+            SendContacts(active);
         }
     }
 
@@ -165,7 +165,7 @@ public static class Physics2D
             if (d.y > 0)
             {
                 b.angularVelocity = 0;
-                b.velocity.x = Math.Sign(b.velocity.x) * Math.Max(0, Math.Abs(b.velocity.x) - 0.4f * 9.81f * Time.deltaTime);
+                b.velocity.x = Math.Sign(b.velocity.x) * Math.Max(0, Math.Abs(b.velocity.x) - 0.4f * -gravity.y * Time.deltaTime);
             }
         }
     }
