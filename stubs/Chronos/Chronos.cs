@@ -94,8 +94,16 @@ public class Timeline : MonoBehaviour
     public float timeScale => clock.timeScale;
     public float deltaTime => Time.deltaTime * timeScale;
 
-    public RigidbodyTimeline2D rigidbody2D => body ?? (body = GetComponent<Rigidbody2D>() is Rigidbody2D rb ? new RigidbodyTimeline2D(this, rb) : null);
-    public ParticleTimeline particleSystem => particles ?? (particles = GetComponent<ParticleSystem>() is ParticleSystem ps ? new ParticleTimeline(ps) : null);
+    public RigidbodyTimeline2D rigidbody2D => body;
+    public ParticleTimeline particleSystem => particles;
+
+    void Awake()
+    {
+        if (GetComponent<Rigidbody2D>() is Rigidbody2D rb)
+            body = new RigidbodyTimeline2D(this, rb);
+        if (GetComponent<ParticleSystem>() is ParticleSystem ps)
+            particles = new ParticleTimeline(ps);
+    }
 
     void Update()
     {
@@ -129,7 +137,7 @@ public class Timeline : MonoBehaviour
                 transform.rotation = s.rotation;
             }
         }
-        if (particleSystem != null)
+        if (particles != null)
             particles.system.playbackSpeed = scale * particles.playbackSpeed;
     }
 
