@@ -40,7 +40,7 @@ public class BulletController : MonoBehaviour
                 {
                     Quaternion normalRotation = Quaternion.Euler(new Vector3(0, 0, Mathf.Atan2(-time.rigidbody2D.velocity.y, -time.rigidbody2D.velocity.x) * Mathf.Rad2Deg));
                     GameObject bulletImpactInstance = Instantiate(GameManager.manager.bulletImpactPrefab, transform.position, normalRotation);
-                    bulletImpactInstance.transform.SetParent(transform, false);
+                    bulletImpactInstance.transform.SetParent(transform, true);
 
                     Timeline impactTime = bulletImpactInstance.GetComponent<Timeline>();
                     impactTime.globalClockKey = time.globalClockKey;

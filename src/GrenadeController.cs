@@ -155,10 +155,7 @@ public class GrenadeController : MonoBehaviour
                 if (isOccluded)
                     continue;
                 
-                if (isInversed)
-                    explosionForce *= -1;
-                
-                rb.AddForce(direction * explosionForce * Mathf.Lerp(1, 0, distance / explosionRadius), ForceMode2D.Impulse);
+                rb.AddForce(direction * (isInversed ? -explosionForce : explosionForce) * Mathf.Lerp(1, 0, distance / explosionRadius), ForceMode2D.Impulse);
                 
                 if (rb.CompareTag("Character"))
                     rb.GetComponent<PlayerController>().Bleed(direction, -2);

@@ -108,7 +108,8 @@ public class JobTests : Game
         Assert.True(P(1).transform.position.x > 5);
         Assert.Equal(1, Count("Blood(Clone)"));
         Play("mouse 0 -5", "tap Mouse0", "wait 0.2");
-        Assert.Equal(1, Count("BulletImpact(Clone)"));
+        Transform impact = Host.sceneObjects.Single(o => o.name == "BulletImpact(Clone)").transform;
+        Assert.Equal(impact.parent.position, impact.position);
     }
 
     [Fact]
@@ -173,6 +174,9 @@ public class JobTests : Game
         Play("tap E", "wait 0.5");
         Assert.Equal(1, ClockOf(0).localTimeScale);
         Assert.InRange(P(0).transform.position.x, x - 0.05f, x + 0.2f);
+        // Rewound from mid-jump to standing, the body resumes standing, not with the jump's speed.
+        Play("tap W", "wait 0.1", "tap Q", "wait 0.3", "tap E", "wait 0.3");
+        Assert.InRange(P(0).transform.position.y, 0.95f, 1.05f);
     }
 
     [Fact]

@@ -99,6 +99,14 @@ public class RuleTests : Game
     }
 
     [Fact]
+    public void AGrenadeGoingOffAgainAfterARewindOverItsBlastPushesAwayAgain()
+    {
+        Arena();
+        Play("mouse -3.5 -2", "tap Mouse1", "wait 2.2", "tap Q", "wait 0.3", "tap E", "wait 0.6");
+        Assert.True(P(0).transform.position.x < -5);
+    }
+
+    [Fact]
     public void ATrailIsSwitchedOffOnlyByItsOwnHitObject()
     {
         Arena();
