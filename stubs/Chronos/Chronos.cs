@@ -183,12 +183,14 @@ public class Timeline : MonoBehaviour
         Add(new Occurrence { time = time + delay, repeatable = repeatable, forward = () => { forward(); return null; }, backward = backward == null ? null : r => backward() });
     }
 
-    // Forgets the history: no later rewind goes back past this moment.
+    // Forgets the history: no later rewind goes back past this moment. A held body keeps the state
+    // recorded for this time, not the one it was held with.
     public void Reset()
     {
+        Snapshot now = appliedScale > 0 || history.empty ? Take() : history.At(time);
         history.Clear();
         occurrences.RemoveAll(o => o.ran);
-        history.Add(Take());
+        history.Add(now);
     }
 
     public void ReleaseFromAll() { }
