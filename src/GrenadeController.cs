@@ -33,18 +33,12 @@ public class GrenadeController : MonoBehaviour
         this.user = user;
         time.globalClockKey = user.GetComponent<Timeline>().globalClockKey;
 
-        TimeObjectManager.StartListening("ResetTimeline", () =>
-        {
-            ResetTimeline();
-        }, user.timeDimension);
+        TimeObjectManager.StartListening("ResetTimeline", ResetTimeline, user.timeDimension);
     }
 
     public void ResetTimeline()
     {
-        TimeObjectManager.StopListening("ResetTimeline", () =>
-        {
-            ResetTimeline();
-        }, user.timeDimension);
+        TimeObjectManager.StopListening("ResetTimeline", ResetTimeline, user.timeDimension);
         
 		time.Reset();
         time.ReleaseFromAll();

@@ -4,10 +4,12 @@ public class GroundColliderController : MonoBehaviour
 {
     [Header("Debug Only")]
     public bool isTouchingStage;
+    int touchingCount;
     private void OnTriggerEnter2D(Collider2D collision)
     {
         if (collision.gameObject.CompareTag("Stage") || collision.gameObject.CompareTag("Character"))
         {
+            touchingCount++;
             isTouchingStage = true;
         }
     }
@@ -15,7 +17,7 @@ public class GroundColliderController : MonoBehaviour
     {
         if (collision.gameObject.CompareTag("Stage") || collision.gameObject.CompareTag("Character"))
         {
-            isTouchingStage = false;
+            isTouchingStage = --touchingCount > 0;
         }
     }
 }

@@ -67,6 +67,9 @@ public class PickupController : MonoBehaviour
 			r.color = c;
 			yield return null;
 		}
+
+		c.a = 1;
+		r.color = c;
 	}
 
     public void Update()

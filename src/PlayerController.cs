@@ -169,7 +169,7 @@ public class PlayerController : MonoBehaviour
         audioSource.pitch = randomPitch;
         audioSource.PlayOneShot(clip);
 
-        t.Plan(weapon.weaponSound.length, true, () => { }, () =>
+        t.Plan(clip.length, true, () => { }, () =>
         {
             audioSource.clip = clip;
             audioSource.pitch = -randomPitch;
@@ -194,7 +194,7 @@ public class PlayerController : MonoBehaviour
             inverseKillingBlowDamage = damage;
         }
 
-        GameObject inverseBloodInstance = InstantiateBlood(force, time.globalClockKey, timeDimension);
+        GameObject inverseBloodInstance = InstantiateBlood(force, shooterClockKey, shooterTimeDimension);
         TimeObjectManager.StartListening("ResetTimeline", delegate
         {
             Destroy(inverseBloodInstance);

@@ -251,13 +251,13 @@ public class TimeObjectManager : MonoBehaviour
         float calculatedforceDeathRewindDuration = forceDeathRewindDuration;
         float rewindDuration = Mathf.Abs(players[timeDimension].rewindTimestamp - players[timeDimension].playerClock.time);
 
-        if(forceDeathRewindDuration > calculatedforceDeathRewindDuration)
+        if(forceDeathRewindDuration > rewindDuration)
         {
             calculatedforceDeathRewindDuration = rewindDuration;
         }
 
-        // With defaults the sequence takes 1.5 s, then 1 s after the title, then a 5 s rewind at
-        // -1, about 7.5 s in all.
+        // With defaults the sequence takes 1.5 s, then 1 s after the title, then a rewind at -1
+        // back to the last resume, of at most 5 s: at most about 7.5 s in all.
         players[timeDimension].playerClock.localTimeScale = -1;
         deathRewindSliderController.StartRewind(calculatedforceDeathRewindDuration);
         yield return new WaitForSeconds(calculatedforceDeathRewindDuration);
@@ -296,15 +296,15 @@ public class TimeObjectManager : MonoBehaviour
         float calculatedforceDeathRewindDuration = forceDeathRewindDuration;
         float rewindDuration = Mathf.Abs(players[timeDimension].rewindTimestamp - players[timeDimension].playerClock.time);
 
-        if (forceDeathRewindDuration > calculatedforceDeathRewindDuration)
+        if (forceDeathRewindDuration > rewindDuration)
         {
             calculatedforceDeathRewindDuration = rewindDuration;
         }
 
         deathRewindSliderController.StartRewind(calculatedforceDeathRewindDuration);
         // The heal lands playerDeathSlowmoDuration into the backward run, and the later wait
-        // covers the rest: with defaults 1.5 s plus max(0, 5 − 1.5) = 3.5 s, so the rewind still
-        // lasts 5 s.
+        // covers the rest: with defaults and a full 5 s rewind, 1.5 s plus max(0, 5 − 1.5) = 3.5 s,
+        // so the rewind still lasts 5 s.
         yield return new WaitForSeconds(playerDeathSlowmoDuration);
 
         if (GameManager.manager.healOnRewindedWounds)

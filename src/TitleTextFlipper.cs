@@ -36,7 +36,8 @@ public class TitleTextFlipper : MonoBehaviour
         {
             rectTransform.Rotate(new Vector3(adjustedRotateSpeed, 0, 0));
 
-            if(rectTransform.rotation.eulerAngles.x >= 90)
+            // A turn past 90 reads as under 90, turned 180 about Y and Z.
+            if(rectTransform.rotation.eulerAngles.x >= 90 || rectTransform.rotation.eulerAngles.y > 90)
             {
                 if(text.color != Color.white)
                 {

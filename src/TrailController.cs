@@ -60,8 +60,8 @@ public class TrailController : MonoBehaviour
     {
         if (followBullet)
         {
-            // Moves at most launchForce units per second of Unity time toward the bullet.
-            transform.position = Vector3.MoveTowards(transform.position, projectileController.bullet.transform.position, Time.deltaTime * projectileController.weapon.launchForce);
+            // Moves at most launchForce units per second of its timeline's time toward the bullet.
+            transform.position = Vector3.MoveTowards(transform.position, projectileController.bullet.transform.position, time.deltaTime * projectileController.weapon.launchForce);
         }
     }
 

@@ -49,6 +49,13 @@ public class JobTests : Game
         Assert.Equal(Color.white, Label("Title").color);
         Play("wait 4");
         Assert.Equal(Color.black, Label("Title").color);
+        // At twice the speed a step can carry the turn past 90 degrees; it still turns back there.
+        GameObject.Find("Title").GetComponent<TitleTextFlipper>().rotateSpeed = 2;
+        for (int i = 0; i < 300; i++)
+        {
+            Play("wait 0.02");
+            Assert.Equal(0, Label("Title").transform.rotation.eulerAngles.y);
+        }
     }
 
     [Fact]
@@ -85,6 +92,10 @@ public class JobTests : Game
         Play("tap W", "wait 0.1");
         Assert.False(P(0).isCrawling);
         Assert.Equal(Quaternion.identity.eulerAngles, P(0).transform.rotation.eulerAngles);
+        // Standing on two stage boxes and walking off one of them still lets the player crouch.
+        GameObject.Find("Ledge").transform.position = new Vector3(P(0).transform.position.x - 1.5f, -0.25f);
+        Play("wait 0.1", "down D", "wait 1.5", "up D", "down S", "wait 0.2");
+        Assert.True(P(0).isCrouched);
     }
 
     [Fact]
@@ -134,6 +145,13 @@ public class JobTests : Game
         Play("wait 2");
         Assert.Equal(3, P(1).currentHealth);
         Assert.Equal(5, Count("Projectile(Clone)"));
+        // The grenade hears only the first resume of its thrower.
+        GrenadeController grenade = Object.FindObjectOfType<GrenadeController>();
+        Play("wait 0.5", "tap Q", "wait 0.1", "tap E");
+        Assert.True(grenade.hasBeenReset);
+        grenade.hasBeenReset = false;
+        Play("tap Q", "wait 0.1", "tap E");
+        Assert.False(grenade.hasBeenReset);
     }
 
     [Fact]
