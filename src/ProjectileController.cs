@@ -103,8 +103,7 @@ public class ProjectileController : MonoBehaviour
 
     public IEnumerator LaunchProjectile(Vector3 bulletSpawnPosition, Vector3 direction)
     {
-        Vector3 dir = direction;
-        bulletTimeLine.rigidbody2D.velocity = dir * weapon.launchForce;
+        bulletTimeLine.rigidbody2D.velocity = direction * weapon.launchForce;
         bullet.GetComponent<BulletController>().cachedVelocity = bulletTimeLine.rigidbody2D.velocity;
         bullet.GetComponent<BulletController>().bulletForce = weapon.hitForce;
 
