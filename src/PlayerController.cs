@@ -356,7 +356,7 @@ public class PlayerController : MonoBehaviour
     public void DisableRotationConstraints()
     {
         isCrawling = true;
-        GetComponent<Rigidbody2D>().constraints = default;
+        GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.None;
     }
 
     public void ResetRotation()
@@ -592,7 +592,7 @@ public class PlayerController : MonoBehaviour
         Crouch(false);
         gunPivot.transform.SetParent(null);
         isDead = true;
-        GetComponent<Rigidbody2D>().constraints = default;
+        GetComponent<Rigidbody2D>().constraints = RigidbodyConstraints2D.None;
         gun.GetComponent<Rigidbody2D>().simulated = true;
         gun.GetComponent<Collider2D>().enabled = true;
         time.rigidbody2D.angularDrag = 0.01f;
