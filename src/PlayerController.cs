@@ -684,12 +684,12 @@ public class PlayerController : MonoBehaviour
         {
             #region Right Analog Gun Aiming
 
-            float horizontalMag = Input.GetAxis("RightAnalogVertical");
-            float verticalMag = Input.GetAxis("RightAnalogHorizontal");
+            float verticalMag = Input.GetAxis("RightAnalogVertical");
+            float horizontalMag = Input.GetAxis("RightAnalogHorizontal");
 
             if (horizontalMag >= 0.4 || verticalMag >= 0.4 || horizontalMag <= -0.4 || verticalMag <= -0.4)
             {
-                var t = Mathf.Atan2(verticalMag, horizontalMag) * Mathf.Rad2Deg;
+                var t = Mathf.Atan2(horizontalMag, verticalMag) * Mathf.Rad2Deg;
 
                 gunPivot.transform.rotation = Quaternion.Lerp(gunPivot.transform.rotation, Quaternion.Euler(new Vector3(0, 0, (t - 90))), 60 * time.deltaTime);
             }
