@@ -363,32 +363,31 @@ public class TimeObjectManager : MonoBehaviour
             ResumeTimeline(0);
         }
 
-        // isRTAxisInUse latches the LTAxis press so a held trigger rewinds only once; it clears
-        // only when the axis reads exactly zero. The RTAxis resume below works the same way with
-        // isLTAxisInUse.
-        if(Input.GetAxis("LTAxis") > 0.1f && !isRTAxisInUse)
+        // isLTAxisInUse latches the LTAxis press so a held trigger rewinds only once; it clears
+        // only when the axis reads exactly zero. The RTAxis resume below works the same way.
+        if(Input.GetAxis("LTAxis") > 0.1f && !isLTAxisInUse)
         {
             RewindTimeline(1);
-            isRTAxisInUse = true;
+            isLTAxisInUse = true;
         }
 
         if(Input.GetAxis("LTAxis") == 0)
         {
-            isRTAxisInUse = false;
+            isLTAxisInUse = false;
         }
 
         RewindLimitCheck(1);
 
 
-        if(Input.GetAxis("RTAxis") > 0.1f && !isLTAxisInUse)
+        if(Input.GetAxis("RTAxis") > 0.1f && !isRTAxisInUse)
         {
             ResumeTimeline(1);
-            isLTAxisInUse = true;
+            isRTAxisInUse = true;
         }
 
         if (Input.GetAxis("RTAxis") == 0)
         {
-            isLTAxisInUse = false;
+            isRTAxisInUse = false;
         }
     }
 }
