@@ -13,11 +13,11 @@ public class PlayerUIManager : MonoBehaviour
     public GameObject weaponMagazineUI;
     public GameObject livesUI;
 
-    private Color bulletIUColor;
+    private Color bulletUIColor;
 
     private void Start()
     {
-        bulletIUColor = GameManager.manager.bulletUIPrefab.GetComponent<Image>().color;
+        bulletUIColor = GameManager.manager.bulletUIPrefab.GetComponent<Image>().color;
 
         TimeObjectManager.players[timeDimension].UI = this;
         rewindUI.timeDimension = timeDimension;
@@ -117,7 +117,7 @@ public class PlayerUIManager : MonoBehaviour
             }
             else
             {
-                obj.GetComponent<Image>().color = bulletIUColor;
+                obj.GetComponent<Image>().color = bulletUIColor;
             }
 
             counter++;
